@@ -1,4 +1,3 @@
-using Helper;
 using UnityEngine;
 using System.Collections.Generic;
 

@@ -35,6 +35,10 @@ public struct EffectChoicePickedEvent : IGameEvent
     public EffectChoicePickedEvent(SpecialEffectDef picked) => Picked = picked;
 }
 
+public struct RequestEffectChoiceEvent : IGameEvent { }
+
+public struct EffectChoiceResolvedEvent : IGameEvent { }
+
 /* ========= 2) Request（請求事件）=========
  * 由 UI / Slot / HotKey 發出，交給 Manager / System 決策是否執行。
  * 現在是 event class，Publish 時請用 new：
