@@ -31,6 +31,7 @@ public static class GameScene
         var audio = systems.AddComponent<AudioManager>();
         foreach (var clip in new[] { "uiClick", "diceRollLoop", "diceRollFinish", "maskMove", "goldAdd", "scoringLoop", "scoringFinish", "bgmClip" })
             Set(audio, clip, new AudioClip(clip));
+        var rounds = systems.AddComponent<RoundManager>();
 
         var canvas = Node("Canvas", scene.transform);
         canvas.AddComponent<Canvas>();
@@ -42,16 +43,29 @@ public static class GameScene
         var slots = new List<Transform>();
         var dice = BuildDice(scene.transform, slots);
         var hud = BuildHud(canvas.transform, prefabs.transform, out var poolUI);
-        var mask = BuildMask(scene.transform, slots, poolUI);
+        var pool = ScriptableObject.CreateInstance<PlayerMaskPoolData>();
+        pool.name = "PlayerMaskPool";
+        var mask = BuildMask(scene.transform, slots, poolUI, pool);
+        var controls = BuildDiceControls(canvas.transform);
         var victory = BuildEndPanel(canvas.transform, "Victory", "VICTORY");
         var defeat = BuildEndPanel(canvas.transform, "Defeat", "DEFEAT");
 
         Set(game, "runtimeData", runtime);
         Set(game, "startMenuRoot", startMenu);
         Set(game, "tutorialRoot", tutorial);
-        Set(game, "enableAfterTutorial", new List<GameObject> { hud, dice, mask });
+        Set(game, "enableAfterTutorial", new List<GameObject> { hud, dice, mask, controls });
         Set(game, "victoryRoot", victory);
         Set(game, "defeatRoot", defeat);
+
+        Set(rounds, "runtimeData", runtime);
+        Set(rounds, "playerMaskPool", pool);
+        Set(rounds, "rounds", new List<RoundData>
+        {
+            Round("R1", 24, Pieces.Bar),
+            Round("R2", 26, Pieces.Domino, Pieces.Dot),
+            Round("R3", 28, Pieces.Bar, Pieces.Domino, Pieces.Dot),
+            Round("R4", 32, Pieces.L, Pieces.Dot, Pieces.Bar, Pieces.Domino),
+        });
         return scene;
     }
 
@@ -229,7 +243,20 @@ public static class GameScene
         return recipe;
     }
 
-    private static GameObject BuildMask(Transform scene, List<Transform> slots, MaskPoolUI poolUI)
+    private static RoundData Round(string key, int target, params MaskPieceDef[] pool) =>
+        new RoundData { roundKey = key, target = target, poolTypes = new List<MaskPieceDef>(pool) };
+
+    private static GameObject BuildDiceControls(Transform canvas)
+    {
+        var root = Node("DiceControls", canvas, 0, -300);
+        var ui = root.AddComponent<DiceControlUI>();
+        Set(ui, "rollButton", Button("RollButton", root.transform, "Roll", -250, 0));
+        Set(ui, "confirmButton", Button("ConfirmButton", root.transform, "Confirm", 0, 0));
+        Set(ui, "resetButton", Button("ResetButton", root.transform, "Reset", 250, 0));
+        return root;
+    }
+
+    private static GameObject BuildMask(Transform scene, List<Transform> slots, MaskPoolUI poolUI, PlayerMaskPoolData pool)
     {
         var root = Node("Mask", scene);
         var view = Node("MaskView", root.transform);
@@ -254,8 +281,6 @@ public static class GameScene
         Set(gridView, "maskRoot", maskRoot.transform);
         Set(gridView, "tween", tween);
 
-        var pool = ScriptableObject.CreateInstance<PlayerMaskPoolData>();
-        pool.name = "PlayerMaskPool";
         var system = root.AddComponent<MaskSystemController>();
         Set(system, "playerMaskPool", pool);
         Set(system, "recipes", new List<MaskRecipe>

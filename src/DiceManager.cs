@@ -69,6 +69,7 @@ public class DiceManager : MonoBehaviour
         // Guards against a second coroutine. A repeated start request does not restart the roll.
         if (_rolling) return;
         _rolling = true;
+        AudioManager.StartDiceRollLoop();
         _co = StartCoroutine(RollRoutine());
     }
 
@@ -77,6 +78,7 @@ public class DiceManager : MonoBehaviour
         // A stop without a running roll publishes no result, so scoring is never fed stale values.
         if (!_rolling) return;
         _rolling = false;
+        AudioManager.StopDiceRollLoop();
 
         if (_co != null)
         {

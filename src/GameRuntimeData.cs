@@ -46,6 +46,7 @@ public class GameRuntimeData : MonoBehaviour
     }
 
     private Subscription _subTurnReset;
+    private Subscription _subHudSync;
 
     /// <summary>
     /// Publishing on enable pushes the serialized values to any UI already subscribed.
@@ -53,12 +54,14 @@ public class GameRuntimeData : MonoBehaviour
     private void OnEnable()
     {
         _subTurnReset = EventBus.Subscribe<TurnResetEvent>(_ => ResetRollEconomyForTurn());
+        _subHudSync = EventBus.Subscribe<RequestHUDSyncEvent>(_ => PublishAll());
         PublishAll();
     }
 
     private void OnDisable()
     {
         _subTurnReset.Dispose();
+        _subHudSync.Dispose();
     }
 
     /// <summary>
