@@ -32,6 +32,7 @@ public static class GameScene
         foreach (var clip in new[] { "uiClick", "diceRollLoop", "diceRollFinish", "maskMove", "goldAdd", "scoringLoop", "scoringFinish", "bgmClip" })
             Set(audio, clip, new AudioClip(clip));
         var rounds = systems.AddComponent<RoundManager>();
+        var effects = systems.AddComponent<EffectChoiceManager>();
 
         var canvas = Node("Canvas", scene.transform);
         canvas.AddComponent<Canvas>();
@@ -47,23 +48,29 @@ public static class GameScene
         pool.name = "PlayerMaskPool";
         var mask = BuildMask(scene.transform, slots, poolUI, pool);
         var controls = BuildDiceControls(canvas.transform);
+        var choice = BuildEffectChoice(canvas.transform, prefabs.transform);
         var victory = BuildEndPanel(canvas.transform, "Victory", "VICTORY");
         var defeat = BuildEndPanel(canvas.transform, "Defeat", "DEFEAT");
 
         Set(game, "runtimeData", runtime);
         Set(game, "startMenuRoot", startMenu);
         Set(game, "tutorialRoot", tutorial);
-        Set(game, "enableAfterTutorial", new List<GameObject> { hud, dice, mask, controls });
+        Set(game, "enableAfterTutorial", new List<GameObject> { hud, dice, mask, controls, choice });
         Set(game, "victoryRoot", victory);
         Set(game, "defeatRoot", defeat);
+        Set(game, "enableChoicePhase", true);
+        Set(game, "choiceEveryNRounds", 2);
+
+        Set(effects, "runtimeData", runtime);
+        Set(effects, "effects", new List<SpecialEffectDef> { Effect("Lucky Dice"), Effect("Thick Skin"), Effect("Gold Rush") });
 
         Set(rounds, "runtimeData", runtime);
         Set(rounds, "playerMaskPool", pool);
         Set(rounds, "rounds", new List<RoundData>
         {
-            Round("R1", 24, Pieces.Bar),
-            Round("R2", 26, Pieces.Domino, Pieces.Dot),
-            Round("R3", 28, Pieces.Bar, Pieces.Domino, Pieces.Dot),
+            Round("R1", 8, Pieces.Bar),
+            Round("R2", 9, Pieces.Domino, Pieces.Dot),
+            Round("R3", 24, Pieces.Bar, Pieces.Domino, Pieces.Dot),
             Round("R4", 32, Pieces.L, Pieces.Dot, Pieces.Bar, Pieces.Domino),
         });
         return scene;
@@ -245,6 +252,25 @@ public static class GameScene
 
     private static RoundData Round(string key, int target, params MaskPieceDef[] pool) =>
         new RoundData { roundKey = key, target = target, poolTypes = new List<MaskPieceDef>(pool) };
+
+    private static SpecialEffectDef Effect(string name)
+    {
+        var effect = ScriptableObject.CreateInstance<SpecialEffectDef>();
+        effect.name = name;
+        return effect;
+    }
+
+    private static GameObject BuildEffectChoice(Transform canvas, Transform prefabs)
+    {
+        var holder = Node("EffectChoice", canvas);
+        var root = Node("EffectOptions", holder.transform);
+        root.SetActive(false);
+        var ui = holder.AddComponent<EffectChoiceUI>();
+        Set(ui, "root", root);
+        Set(ui, "optionContainer", root.transform);
+        Set(ui, "optionPrefab", Button("EffectOption", prefabs, ""));
+        return holder;
+    }
 
     private static GameObject BuildDiceControls(Transform canvas)
     {
