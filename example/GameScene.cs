@@ -125,15 +125,15 @@ public static class GameScene
     private static GameObject BuildHud(Transform canvas, Transform prefabs, out MaskPoolUI poolUI)
     {
         var hud = Node("HUD", canvas);
-        var player = HealthBar(hud.transform, "Player", HealthChangedEvent.Who.Player, -700, out var playerFill, out var playerText);
-        var dealer = HealthBar(hud.transform, "Dealer", HealthChangedEvent.Who.Dealer, 700, out var dealerFill, out var dealerText);
+        HealthBar(hud.transform, "Player", HealthChangedEvent.Who.Player, -700);
+        HealthBar(hud.transform, "Dealer", HealthChangedEvent.Who.Dealer, 700);
         var gold = Text("GoldText", hud.transform, "", -700, 400);
 
         var panel = hud.AddComponent<HUDPanelUI>();
-        Set(panel, "playerHpFill", playerFill);
-        Set(panel, "playerHpText", playerText);
-        Set(panel, "dealerHpFill", dealerFill);
-        Set(panel, "dealerHpText", dealerText);
+        Set(panel, "playerHpFill", Picture("HudPlayerHpFill", hud.transform, "hp-fill", -400, 500));
+        Set(panel, "playerHpText", Text("HudPlayerHpText", hud.transform, "", -400, 460));
+        Set(panel, "dealerHpFill", Picture("HudDealerHpFill", hud.transform, "hp-fill", 400, 500));
+        Set(panel, "dealerHpText", Text("HudDealerHpText", hud.transform, "", 400, 460));
         Set(panel, "turnIdText", Text("TurnText", hud.transform, "", 0, 500));
         Set(panel, "targetText", Text("TargetText", hud.transform, "", 0, 450));
         Set(panel, "goldText", gold);
@@ -172,16 +172,13 @@ public static class GameScene
         return hud;
     }
 
-    private static GameObject HealthBar(Transform hud, string side, HealthChangedEvent.Who who, float x, out Image fill, out TMP_Text text)
+    private static void HealthBar(Transform hud, string side, HealthChangedEvent.Who who, float x)
     {
         var bar = Node(side + "Health", hud, x, 500);
-        fill = Picture(side + "HpFill", bar.transform, "hp-fill");
-        text = Text(side + "HpText", bar.transform, "", 0, -40);
         var ui = bar.AddComponent<HealthBarUI>();
         Set(ui, "who", who);
-        Set(ui, "fill", fill);
-        Set(ui, "valueText", text);
-        return bar;
+        Set(ui, "fill", Picture(side + "HpFill", bar.transform, "hp-fill"));
+        Set(ui, "valueText", Text(side + "HpText", bar.transform, "", 0, -40));
     }
 
     private static GameObject BuildDice(Transform scene, List<Transform> slots)
