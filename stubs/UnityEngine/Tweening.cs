@@ -79,7 +79,7 @@ namespace DG.Tweening
         }
 
         private readonly List<Item> _items = new List<Item>();
-        private float _duration, _lastStart;
+        private float _duration;
 
         internal override float Duration => _duration;
 
@@ -94,8 +94,8 @@ namespace DG.Tweening
             return this;
         }
 
-        internal float End => _duration;
-        internal float LastStart { get => _lastStart; set => _lastStart = value; }
+        /// <summary>Where Join places the next tween: the start of the last one appended or inserted.</summary>
+        internal float LastStart { get; set; }
         internal void Extend(float interval) => _duration += interval;
 
         internal override void Goto(float time)
@@ -205,8 +205,8 @@ namespace DG.Tweening
 
         public static Sequence Append(this Sequence s, Tween t)
         {
-            s.LastStart = s.End;
-            return s.Add(s.End, t, null);
+            s.LastStart = s.Duration;
+            return s.Add(s.Duration, t, null);
         }
 
         public static Sequence Join(this Sequence s, Tween t) => s.Add(s.LastStart, t, null);
@@ -219,12 +219,12 @@ namespace DG.Tweening
 
         public static Sequence AppendInterval(this Sequence s, float interval)
         {
-            s.LastStart = s.End;
+            s.LastStart = s.Duration;
             s.Extend(interval);
             return s;
         }
 
-        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.Add(s.End, null, callback);
+        public static Sequence AppendCallback(this Sequence s, TweenCallback callback) => s.Add(s.Duration, null, callback);
     }
 
     public static class TweenExtensions

@@ -116,14 +116,10 @@ public class JobTests
         play.BeginGameplay();
         Vector3 slot0 = GameScene.SlotPosition(0), slot1 = GameScene.SlotPosition(1), slot2 = GameScene.SlotPosition(2);
 
-        EngineHost.MouseDown(slot0);
-        EngineHost.MouseDrag(slot1 + new Vector3(0.3f, 0.2f, 0));
-        EngineHost.MouseUp();
+        Play.Drag(slot0, slot1 + new Vector3(0.3f, 0.2f, 0));
         Assert.Equal((slot1, slot0), (play.Die(0).position, play.Die(1).position));
 
-        EngineHost.MouseDown(slot1);
-        EngineHost.MouseDrag(new Vector2(6, 4));
-        EngineHost.MouseUp();
+        Play.Drag(slot1, new Vector2(6, 4));
         Assert.Equal(slot1, play.Die(0).position);
 
         // Home is the die's slot at the turn's start; the die then holds no slot.
@@ -134,25 +130,17 @@ public class JobTests
         Assert.Null(grid.GetDieAtSlot(1));
 
         // A die with no slot dropped onto a taken one goes back; onto a free one it snaps.
-        EngineHost.MouseDown(slot0);
-        EngineHost.MouseDrag(slot2);
-        EngineHost.MouseUp();
+        Play.Drag(slot0, slot2);
         Assert.Equal((slot0, slot2), (play.Die(0).position, play.Die(2).position));
-        EngineHost.MouseDown(slot0);
-        EngineHost.MouseDrag(slot1);
-        EngineHost.MouseUp();
+        Play.Drag(slot0, slot1);
         Assert.Equal(1, grid.GetSlotOfDie(play.Die(0)));
 
         play.Click("RollButton");
-        EngineHost.MouseDown(slot2);
-        EngineHost.MouseDrag(slot1);
-        EngineHost.MouseUp();
+        Play.Drag(slot2, slot1);
         Assert.Equal(slot2, play.Die(2).position);
         play.Click("RollButton");
         play.Click("ConfirmButton");
-        EngineHost.MouseDown(slot2);
-        EngineHost.MouseDrag(slot1);
-        EngineHost.MouseUp();
+        Play.Drag(slot2, slot1);
         EngineHost.RightClick(slot2);
         Assert.Equal(slot2, play.Die(2).position);
     }
@@ -194,9 +182,7 @@ public class JobTests
         Assert.Equal(State.Idle, play.Game.State);
         Assert.False(play.Get<DiceLayoutManager>().Locked);
 
-        EngineHost.MouseDown(GameScene.SlotPosition(0));
-        EngineHost.MouseDrag(GameScene.SlotPosition(1));
-        EngineHost.MouseUp();
+        Play.Drag(GameScene.SlotPosition(0), GameScene.SlotPosition(1));
         Assert.Equal(GameScene.SlotPosition(1), play.Die(0).position);
 
         play.Click("ConfirmButton");

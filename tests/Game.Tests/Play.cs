@@ -102,6 +102,14 @@ public sealed class Play
         return scored[0];
     }
 
+    /// <summary>Presses the left mouse at one world point, drags to another and releases.</summary>
+    public static void Drag(Vector2 from, Vector2 to)
+    {
+        EngineHost.MouseDown(from);
+        EngineHost.MouseDrag(to);
+        EngineHost.MouseUp();
+    }
+
     public Transform Die(int i) => Obj($"Die{i}").transform;
 
     public int[] DiceValues() => Enumerable.Range(0, 9).Select(i => Die(i).GetComponent<DiceRuntimeData>().value).ToArray();
