@@ -55,9 +55,15 @@ public class DiceLayoutManager : MonoBehaviour
     {
         if (grid != null)
         {
-            // Runs in Start, after every Awake has recorded the homes. ResetAllDiceToGrid later
-            // rebuilds those homes from the slot positions.
+            // Runs in Start, after every Awake has recorded the homes. The slot positions then
+            // replace those homes, as ResetAllDiceToGrid does on each turn reset.
             grid.InitializeDiceToSlots(dice);
+            foreach (var d in dice)
+            {
+                if (d == null) continue;
+                _home[d] = d.transform.position;
+                d.BindHome(_home[d]);
+            }
         }
     }
 

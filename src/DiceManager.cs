@@ -162,10 +162,10 @@ public class DiceManager : MonoBehaviour
             r.sprite = sprite;
 
         // ✅ 穩定：優先抓資料容器本體；抓不到才往上/往下找
-        var data =
-            r.GetComponent<DiceRuntimeData>() ??
-            r.GetComponentInParent<DiceRuntimeData>() ??
-            r.GetComponentInChildren<DiceRuntimeData>();
+        // Unity's == null, not ??, so an engine null also falls through to the next search.
+        var data = r.GetComponent<DiceRuntimeData>();
+        if (data == null) data = r.GetComponentInParent<DiceRuntimeData>();
+        if (data == null) data = r.GetComponentInChildren<DiceRuntimeData>();
 
 
         if (data != null)

@@ -328,6 +328,9 @@ public class GameManager : MonoBehaviour
         if (state == GameState.MakingChoice) return;
         if (state == GameState.WaitingNextTurn) return;
 
+        if (state == GameState.Dicing)
+            ExitDicing();
+
         state = GameState.Idle;
         EventBus.Publish<DiceLayoutLockChangedEvent>(new DiceLayoutLockChangedEvent(false));
         Debug.Log("[GameManager] Exit Mask State -> Idle");

@@ -76,7 +76,8 @@ public class GoldAddPopupSpawner : MonoBehaviour
 
         AudioManager.PlayGoldAdd();
         
-        StartCoroutine(FloatFadeRoutine(instance, rt));
+        // Run by the popup itself, so it still fades and goes if the spawner is disabled.
+        instance.StartCoroutine(FloatFadeRoutine(instance, rt));
     }
 
     private IEnumerator FloatFadeRoutine(TMP_Text text, RectTransform rt)

@@ -245,7 +245,7 @@ public class MaskGenerator
         if (total != 9)
             return false;
 
-        // 复用 tiling 核心（会写 placements + 放属性 + 回溯）
-        return TryTile(pieces, rng, out result);
+        // 复用 tiling 核心（会写 placements + 放属性 + 回溯）; null entries are skipped, as in the sum
+        return TryTile(pieces.FindAll(p => p != null), rng, out result);
     }
 }

@@ -202,7 +202,7 @@ public class MaskGridTweenController : MonoBehaviour
 
             AppendMoveRotate(_seq, hand, poseB, handReturnDuration, handReturnEase);
 
-            AudioManager.PlayMaskMove();
+            _seq.AppendCallback(AudioManager.PlayMaskMove);
             AppendMoveRotate(_seq, root, poseC, exitDuration, exitEase);
             AppendMoveRotate(_seq, hand, poseC, exitDuration, exitEase, join: true);
         }

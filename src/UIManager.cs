@@ -98,16 +98,17 @@ public class UIManager : MonoBehaviour
         // 实例化并播放打开动画/状态
         var parent = ResolveParent(prefab);
         var widget = Instantiate(prefab, parent);
-        StartCoroutine(widget.PlayOpen());
+        // Run by the widget itself, so PlayClose can stop an open fade that is still running.
+        widget.StartCoroutine(widget.PlayOpen());
 
 
-        if (uiStack.Count > 0)
+        // ✅ Overlay 默认不关掉背后（最常见）; an overlay leaves the widgets beneath it live, so
+        // a normal window locks them down to the first non-overlay.
+        foreach (var currentWidget in uiStack)
         {
-            var currentWidget = uiStack.Peek();
-
-            // ✅ Overlay 默认不关掉背后（最常见）
             if (!widget.IsOverlay && !currentWidget.IsPersistent)
                 currentWidget.SetInteractable(false, "open:" + id);
+            if (!currentWidget.IsOverlay) break;
         }
 
         uiStack.Push(widget);
@@ -119,6 +120,7 @@ public class UIManager : MonoBehaviour
     /// </summary>
     public void CloseTop()
     {
+        PruneDeadStack();
         if (uiStack.Count == 0) return;
 
         var top = uiStack.Pop();
@@ -135,9 +137,9 @@ public class UIManager : MonoBehaviour
         // Popped before the close animation ends, so the widget below regains input at once.
         StartCoroutine(CoCloseAndDestroy(top));
 
-        if (uiStack.Count > 0)
+        // Re-enabled down to the first non-overlay, as OpenWidget locked them.
+        foreach (var currentWidget in uiStack)
         {
-            var currentWidget = uiStack.Peek();
             if (currentWidget != null && !currentWidget.IsPersistent)
             {
                 // An overlay below is re-enabled only if it consumes input.
@@ -146,6 +148,7 @@ public class UIManager : MonoBehaviour
                     currentWidget.SetInteractable(true, "closeTop");
                 }
             }
+            if (currentWidget != null && !currentWidget.IsOverlay) break;
         }
     }
 
@@ -190,11 +193,12 @@ public class UIManager : MonoBehaviour
             uiStack.Push(tempStack.Pop());
         }
 
-        if (uiStack.Count > 0)
+        // As in CloseTop: down to the first non-overlay, and an overlay only if it consumes input.
+        foreach (var currentWidget in uiStack)
         {
-            var currentWidget = uiStack.Peek();
-            if (!currentWidget.IsPersistent)
+            if (!currentWidget.IsPersistent && (!currentWidget.IsOverlay || currentWidget.OverlayConsumesInput))
                 currentWidget.SetInteractable(true, "closeWidget");
+            if (!currentWidget.IsOverlay) break;
         }
     }
 

@@ -136,6 +136,9 @@ public class UIWidget : MonoBehaviour
     {
         if (group == null) yield break;
 
+        // Stops an open fade still running on this widget, so it can't fight the close fade.
+        StopAllCoroutines();
+
         // 关闭过程中禁止交互
         group.interactable = false;
         group.blocksRaycasts = false;

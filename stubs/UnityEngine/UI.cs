@@ -53,7 +53,7 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
-    public class TMP_Text : UnityEngine.Behaviour
+    public class TMP_Text : UnityEngine.MonoBehaviour
     {
         [UnityEngine.SerializeField] private string _text = "";
         [UnityEngine.SerializeField] private float _alpha = 1f;

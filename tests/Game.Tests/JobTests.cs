@@ -177,6 +177,13 @@ public class JobTests
         var play = new Play();
         play.BeginGameplay();
         var masks = Play.Record<MaskGeneratedEvent>();
+        play.Click("RollButton");
+        play.Click("ResetButton");
+        var values = play.DiceValues();
+        play.Wait(0.3f);
+        Assert.Equal(State.Idle, play.Game.State);
+        Assert.Equal(values, play.DiceValues());
+
         play.Click("ConfirmButton");
         play.Click("ResetButton");
         Assert.Equal(State.Idle, play.Game.State);
@@ -302,6 +309,7 @@ public class JobTests
         play.Click("RollButton");
         play.PlayTurn();
         play.Click("NextTurnButton");
+        play.Wait(0.3f);
         var expected = new[]
         {
             "play 'bgmClip' (loop)", "play 'uiClick' once", "play 'diceRollLoop' (loop)", "play 'uiClick' once",

@@ -56,6 +56,16 @@ public class ToolTests
         Assert.True(Interactable(menu));
         Assert.Same(menu, ui.Peek());
 
+        // A window opened over an overlay locks the window beneath too; closing it gives input back
+        // to that window, never to an overlay that takes none.
+        var toast2 = ui.OpenWidget<UIWidget>("Toast");
+        var popup2 = ui.OpenWidget<UIWidget>("Popup");
+        Assert.Equal((false, false), (Interactable(menu), Interactable(toast2)));
+        ui.CloseWidget(popup2);
+        Assert.Equal((true, false), (Interactable(menu), Interactable(toast2)));
+        ui.CloseTop();
+        EngineHost.Step();
+
         var hud = ui.OpenWidget<UIWidget>("Hud");
         ui.CloseTop();
         ui.CloseWidget(hud);
@@ -125,6 +135,7 @@ public class ToolTests
         Assert.False(gen.TryGenerateFromRecipes(new[] { short8 }, new System.Random(1), out var none));
         Assert.Null(none);
         Assert.False(gen.TryTilePieces(new List<MaskPieceDef> { GameScene.Pieces.Bar, GameScene.Pieces.Bar, GameScene.Pieces.Domino }, new System.Random(1), out _));
+        Assert.True(gen.TryTilePieces(new List<MaskPieceDef> { GameScene.Pieces.Bar, null, GameScene.Pieces.Bar, GameScene.Pieces.Bar }, new System.Random(1), out _));
     }
 
     [Fact]
