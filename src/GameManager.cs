@@ -284,7 +284,7 @@ public class GameManager : MonoBehaviour
         {
             // Payment happens before the state changes, so a denied roll leaves the state at Idle
             // and publishes only the denial. With no runtime data, rolls are free.
-            if (!runtimeData.TryPayForNextRoll(out int rollIndex, out int cost))
+            if (!runtimeData.TryPayForNextRoll(out _, out _))
             {
                 EventBus.Publish<DiceRollDeniedEvent>(new DiceRollDeniedEvent());
                 return;

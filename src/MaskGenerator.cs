@@ -50,8 +50,7 @@ public class MaskGenerator
             result.mult[i] = 1;
         }
 
-        bool ok = PlacePieceRecursive(0, pieces, rng, ref occ, result);
-        return ok;
+        return PlacePieceRecursive(0, pieces, rng, ref occ, result);
     }
 
     private bool PlacePieceRecursive(int index, List<MaskPieceDef> pieces, System.Random rng, ref int occ, MaskTypes.Result result)

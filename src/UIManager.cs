@@ -257,7 +257,7 @@ public class UIManager : MonoBehaviour
         canvasGO.AddComponent<CanvasScaler>();
         canvasGO.AddComponent<GraphicRaycaster>();
 
-        canvasGO.transform.SetParent(this.transform, false);
+        canvasGO.transform.SetParent(transform, false);
         rootCanvas = canvas;
     }
 
