@@ -99,7 +99,7 @@ public class DiceManager : MonoBehaviour
         while (_rolling)
         {
             // Capped at nine because _currentValues has exactly nine slots.
-            int count = Mathf.Min(9, diceRenderers.Count);
+            int count = Mathf.Min(_currentValues.Length, diceRenderers.Count);
             for (int i = 0; i < count; i++)
             {
                 // Unity's int Random.Range excludes the upper bound, so this yields 1 to 6.
@@ -113,7 +113,7 @@ public class DiceManager : MonoBehaviour
         // ✅ 每次都強制重刷，避免 _faceMap 在特殊狀況被 Clear 後不重建
         BuildFaceMap();
 
-        int count = Mathf.Min(9, diceRenderers.Count);
+        int count = Mathf.Min(_currentValues.Length, diceRenderers.Count);
 
         // 快速檢查：diceRenderers 是否有 NULL
         for (int i = 0; i < count; i++)
@@ -138,7 +138,7 @@ public class DiceManager : MonoBehaviour
 
     private void RefreshAllFromRuntime()
     {
-        int count = Mathf.Min(9, diceRenderers.Count);
+        int count = Mathf.Min(_currentValues.Length, diceRenderers.Count);
         for (int i = 0; i < count; i++)
         {
             ApplyFaceValue(i, _currentValues[i]);
