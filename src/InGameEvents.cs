@@ -3,7 +3,8 @@ using UnityEngine;
 using static ScoringBreakdownEvent;
 
 /// <summary>
-/// These four events are structs, so each publish copies them. The rest of the events are classes.
+/// The events up to EffectChoiceResolvedEvent are structs, so each publish copies them. The rest are
+/// classes.
 /// </summary>
 public struct ExpectedValidCellsChangedEvent : IGameEvent
 {
@@ -76,7 +77,7 @@ public sealed class DiceRollResultEvent : IGameEvent    // 停下來後的骰面
 public sealed class DiceRollCountChangedEvent : IGameEvent
 {
     /// <summary>
-    /// Sent after the rolls left change, along with DiceRollDeniedEvent when a roll is refused.
+    /// The rolls left. Nothing sends it: the roll count goes out as RollCountChangedEvent.
     /// </summary>
     public readonly int Remaining;
     public DiceRollCountChangedEvent(int remaining) { Remaining = remaining; }
